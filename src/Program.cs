@@ -78,7 +78,7 @@ namespace CMD
             Para2 = Para2.ToLower();
             Para3 = Para3.ToLower();
             Para4 = "";
-            if (args.Length == 4)
+            if (args.Length >= 4)
             {
                 Para4 = args[3];
                 Para4 = Para4.ToLower();
