@@ -186,7 +186,7 @@ namespace CMD
         private static bool Convert()
         {
             string TempTitle = "";
-            string Fialinfo = "";
+            string FailInfo = "";
             string ToFile = Para3;
             // One WordDocument is reused for every file; each successful pass ends with Close
             // before the next Open.
@@ -198,10 +198,10 @@ namespace CMD
             {
                 try
                 {
-                    // Fialinfo is set before Open so a failure in Open, Save or Close still
+                    // FailInfo is set before Open so a failure in Open, Save or Close still
                     // reports the source file name; it is reset after printing so the next failure
                     // starts fresh.
-                    Fialinfo = TempTitle = System.IO.Path.GetFileNameWithoutExtension(Path[i]);
+                    FailInfo = TempTitle = System.IO.Path.GetFileNameWithoutExtension(Path[i]);
                     document.Open(Path[i], FormatType.Docx);
                     if (Para1 == "/d")
                     {
@@ -225,9 +225,9 @@ namespace CMD
                 }
                 catch (Exception)
                 {
-                    Fialinfo += " file failed to convert!";
-                    System.Console.WriteLine(Fialinfo);
-                    Fialinfo = "";
+                    FailInfo += " file failed to convert!";
+                    System.Console.WriteLine(FailInfo);
+                    FailInfo = "";
                 }
             }
             return true;
